@@ -10,6 +10,6 @@ namespace Torrivan
 
         public App() => InitializeComponent();
 
-        protected override Window CreateWindow(IActivationState? activationState) => new Window(new Views.MainPage());
+        protected override Window CreateWindow(IActivationState? activationState) => new Window(new AppShell());
     }
 }

@@ -1,6 +1,4 @@
-using CommunityToolkit.Maui.Layouts;
 using Torrivan.Handlers;
-using Torrivan.Resources.Styles;
 using Microsoft.Maui.Graphics;
 
 namespace Torrivan.CustomControls;

@@ -3,7 +3,6 @@ using System.Net;
 using System.Xml.Serialization;
 using Torrivan.Models.Api;
 using Microsoft.Extensions.Logging;
-using CommunityToolkit.Maui.ApplicationModel;
 using Torrivan.Utils;
 
 namespace Torrivan.Services

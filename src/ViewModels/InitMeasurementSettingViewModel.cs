@@ -180,7 +180,7 @@ public partial class InitMeasurementSettingViewModel : ObservableObject
         measurementInfo.MaxBloodPressure = MaxBloodPressure;
         measurementInfo.MinBloodPressure = MinBloodPressure;
 
-        await MyAppShell.GoToAsync(nameof(Pages.InitCardPage));
+        await MyAppShell.GoToAsync(nameof(Views.InitCardPage));
     }
 
     [RelayCommand]

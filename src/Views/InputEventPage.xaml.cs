@@ -3,8 +3,6 @@ using Torrivan.ViewModels;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using XCalendar.Core;
-using XCalendar.Core.Extensions;
-using XCalendar.Core.Models;
 
 namespace Torrivan.Views;
 

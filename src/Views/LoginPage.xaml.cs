@@ -1,0 +1,12 @@
+using Torrivan.ViewModels;
+
+namespace Torrivan.Views;
+
+public partial class LoginPage : ContentPage
+{
+    public LoginPage(LoginViewModel vm)
+    {
+        InitializeComponent();
+        BindingContext = vm;
+    }
+}
