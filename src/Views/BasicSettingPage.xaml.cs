@@ -9,4 +9,15 @@ public partial class BasicSettingPage : ContentPage
         InitializeComponent();
         BindingContext = vm;
     }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        (BindingContext as BasicSettingViewModel).Load();
+    }
+
+    private async void ToolbarItem_Clicked(object sender, EventArgs e)
+    {
+        await (BindingContext as BasicSettingViewModel).Update();
+    }
 }

@@ -9,4 +9,15 @@ public partial class InputCalorieCardPage : ContentPage
         InitializeComponent();
         BindingContext = vm;
     }
+
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await (BindingContext as InputCalorieViewModel).Load();
+    }
+
+    private async void ToolbarItem_Clicked(object sender, EventArgs e)
+    {
+        await (BindingContext as InputCalorieViewModel).Update();
+    }
 }

@@ -9,4 +9,10 @@ public partial class RecordPage : ContentPage
         InitializeComponent();
         BindingContext = vm;
     }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        (BindingContext as RecordViewModel).Load();
+    }
 }

@@ -9,4 +9,10 @@ public partial class TargetPage : ContentPage
         InitializeComponent();
         BindingContext = vm;
     }
+
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await (BindingContext as TargetViewModel).Load();
+    }
 }
