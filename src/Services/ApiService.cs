@@ -20,7 +20,7 @@ public class ApiService : IApiService
     /// Every operation posts form-encoded parameters to this single endpoint. The first two
     /// parameters select the operation, and the later ones carry XML.
     /// </summary>
-    static public readonly string commonUrl = "https://www.health-service.example/health/servlet/AjaxAdapter";
+    static public readonly string commonUrl = Environment.GetEnvironmentVariable("TORRIVAN_API_URL") ?? "https://www.health-service.example/health/servlet/AjaxAdapter";
   
     /// <summary>
     /// Shared fallback returned for transport failures, exceptions, unlisted server codes and
