@@ -1,9 +1,11 @@
 // Stand-in for the phone's device services: preferences and secure storage kept in one small file
 // (so they survive a restart), launcher and share that print what would open, device and display
-// info of an Android phone, and the scheduled reminders the phone keeps across app starts.
+// info of an Android phone, its named font sizes, and the scheduled reminders it keeps across app
+// starts.
 using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
+using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Devices;
@@ -36,7 +38,7 @@ sealed class DeviceStore
     }
 }
 
-sealed class Device(DeviceStore store, PhoneHost phone) : IPreferences, ISecureStorage, ILauncher, IShare, IDeviceInfo, IDeviceDisplay
+sealed class Device(DeviceStore store, PhoneHost phone) : IPreferences, ISecureStorage, ILauncher, IShare, IDeviceInfo, IDeviceDisplay, IFontNamedSizeService
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
@@ -50,6 +52,7 @@ sealed class Device(DeviceStore store, PhoneHost phone) : IPreferences, ISecureS
         Plug(typeof(Share), "SetDefault", this);
         Plug(typeof(DeviceInfo), "SetCurrent", this);
         Plug(typeof(DeviceDisplay), "SetCurrent", this);
+        DependencyService.RegisterSingleton<IFontNamedSizeService>(this);
     }
 
     static string Key(string key, string sharedName) => sharedName == null ? key : sharedName + "/" + key;
@@ -127,4 +130,16 @@ sealed class Device(DeviceStore store, PhoneHost phone) : IPreferences, ISecureS
     public bool KeepScreenOn { get; set; }
     public DisplayInfo MainDisplayInfo => new(1080, 2400, 2.625, DisplayOrientation.Portrait, DisplayRotation.Rotation0, 60);
     public event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged { add { } remove { } }
+
+    // IFontNamedSizeService (Android's sizes in sp)
+    public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+    {
+        NamedSize.Micro => 10,
+        NamedSize.Small or NamedSize.Header => 14,
+        NamedSize.Medium => 17,
+        NamedSize.Large => 22,
+        NamedSize.Caption => 12,
+        NamedSize.Title => 24,
+        _ => 16,
+    };
 }

@@ -29,6 +29,7 @@ public sealed class PhoneHost : IDisposable
     readonly DeviceStore store;
     readonly List<Popup> popups = new();
     Window window;
+    ShellContent shown;
     NotificationService notifications;
     List<Element> menu = new();
 
@@ -56,6 +57,9 @@ public sealed class PhoneHost : IDisposable
 
     internal void Log(string text) => log(text);
 
+    /// <summary>Runs f on the phone's UI thread (to read app state in a test).</summary>
+    public T OnUi<T>(Func<T> f) => loop.Invoke(f);
+
     int Boot()
     {
         new Device(store, this).Install();
@@ -71,18 +75,23 @@ public sealed class PhoneHost : IDisposable
         var handler = new WindowHandler();
         handler.SetMauiContext(context);
         window.Handler = handler;
+        // The shell got its platform view: the window subscribes its alert manager (to the alert key above).
+        typeof(Window).GetMethod("OnPageHandlerChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, [window.Page, EventArgs.Empty]);
         ((IWindow)window).Created();
         ((IWindow)window).Activated();
         Popup.Opened += OnPopup;
-        Shell.Navigated += (_, _) => loop.Post(_ => ShowRoot(), null);
-        ShowRoot();
+        loop.After = () =>
+        {
+            // A page on the screen has its platform view: alerts it asked for are shown now.
+            window.Page.IsPlatformEnabled = true;
+            if (Shell.CurrentPage is { IsPlatformEnabled: false } page) page.IsPlatformEnabled = true;
+            if (Shell?.CurrentItem?.CurrentItem?.CurrentItem is { } content && content != shown)
+            {
+                shown = content;
+                loop.Post(_ => ((IShellContentController)content).GetOrCreateContent(), null);
+            }
+        };
         return 0;
-    }
-
-    /// <summary>The renderer builds the root page of the shell's current content.</summary>
-    void ShowRoot()
-    {
-        if (Shell?.CurrentItem?.CurrentItem?.CurrentItem is IShellContentController content) content.GetOrCreateContent();
     }
 
     void OnPopup(Popup popup)

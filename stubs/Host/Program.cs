@@ -5,8 +5,8 @@ using Host;
 
 Console.OutputEncoding = System.Text.Encoding.UTF8;
 using var phone = PhoneHost.Start(log: Console.WriteLine);
-Console.WriteLine(phone.Show());
 Console.WriteLine(phone.Run("help"));
+Console.WriteLine(phone.Show());
 for (string line; (line = Console.ReadLine()) != null && line.Trim() != "quit";)
 {
     if (line.Trim().Length > 0) Console.WriteLine(phone.Run(line));

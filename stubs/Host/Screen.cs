@@ -26,6 +26,7 @@ sealed class Screen
     static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> Realized = new();
     readonly List<Line> lines = new();
     string indent = "", itemName;
+    Element itemTarget;
 
     public static List<Line> Read(Shell shell, Popup popup)
     {
@@ -91,7 +92,7 @@ sealed class Screen
     string Neighbour(Element e)
     {
         var labels = e.Parent == null ? [] : Children(e.Parent).OfType<Label>().Select(LabelText).Where(t => !string.IsNullOrEmpty(t)).ToList();
-        return labels.Count > 0 ? string.Join(" ", labels) : itemName ?? "";
+        return itemName ?? string.Join(" ", labels);
     }
 
     void Walk(Element e, string name = null)
@@ -131,11 +132,11 @@ sealed class Screen
                 return;
             case Label l:
                 var text = LabelText(l);
-                if (string.IsNullOrEmpty(text) || itemName != null && !OwnTap(l)) return;
+                if (string.IsNullOrEmpty(text) || itemName != null && (!OwnTap(l) || l == itemTarget)) return;
                 Add(TapOwner(l) != null ? "tap" : "label", text.Replace("\n", "\n     " + indent) + (TapOwner(l) != null ? "  (tap)" : ""), l, text);
                 return;
             case Image img:
-                if (itemName == null ? TapOwner(img) != null : OwnTap(img))
+                if (itemName == null ? TapOwner(img) != null : OwnTap(img) && img != itemTarget)
                     Add("tap", $"<image {Source(img.Source)}>  (tap)", img, Source(img.Source));
                 return;
             case ActivityIndicator ai:
@@ -146,7 +147,10 @@ sealed class Screen
                 return;
             case View chart when chart.GetType().GetProperty("Series")?.GetValue(chart) is IEnumerable series:
                 foreach (var s in series)
-                    Add("chart", $"[chart] {Prop(s, "Name")}: {(s.GetType().GetProperty("Values")?.GetValue(s) as IEnumerable)?.Cast<object>().Count()} points", null);
+                {
+                    var values = (s.GetType().GetProperty("Values")?.GetValue(s) as IEnumerable)?.Cast<object>().Select(v => v is double d ? d.ToString("0.##") : v?.ToString() ?? "-").ToList() ?? [];
+                    Add("chart", $"[chart {Regex.Replace(s.GetType().Name, "Series.*", "").ToLowerInvariant()}] {Prop(s, "Name")}{(values.Count > 12 ? "... " : "")}{string.Join(" ", values.TakeLast(12))}", null);
+                }
                 return;
         }
         var kids = Children(e).ToList();
@@ -170,7 +174,7 @@ sealed class Screen
             _ => null,
         };
         var kind = input is Picker ? "picker" : "entry";
-        Add(kind, $"[{kind}] {name}: {value}{(string.IsNullOrEmpty(error) ? "" : "  ! " + error)}", input, name);
+        Add(kind, $"[{kind}] {(string.IsNullOrEmpty(name) ? "" : name + ": ")}{value}{(string.IsNullOrEmpty(error) ? "" : "  ! " + error)}", input, name);
     }
 
     static string Source(ImageSource s) => s switch
@@ -195,7 +199,7 @@ sealed class Screen
             iv.RemoveLogicalChild(views[gone]);
             views.Remove(gone);
         }
-        var (outerIndent, outerName) = (indent, itemName);
+        var (outerIndent, outerName, outerTarget) = (indent, itemName, itemTarget);
         foreach (var item in items)
         {
             if (!views.TryGetValue(item, out var view))
@@ -207,9 +211,9 @@ sealed class Screen
             var line = Add("item", $"- {name}{(selected ? "  (selected)" : "")}{(target != null ? "  (tap)" : "")}", target, name);
             line.Item = item;
             line.Owner = iv;
-            (indent, itemName) = (outerIndent + "    ", name);
+            (indent, itemName, itemTarget) = (outerIndent + "    ", name, target);
             if (view != null) foreach (var k in Children(view)) Walk(k);
-            (indent, itemName) = (outerIndent, outerName);
+            (indent, itemName, itemTarget) = (outerIndent, outerName, outerTarget);
         }
     }
 

@@ -13,6 +13,8 @@ sealed class UiLoop : SynchronizationContext, IDispatcher, IDispatcherProvider
     int pending;
     long last = Environment.TickCount64;
     public Action<Exception> Error;
+    /// <summary>Runs after each callback, as a renderer reacting to what changed.</summary>
+    public Action After;
 
     public UiLoop()
     {
@@ -26,7 +28,7 @@ sealed class UiLoop : SynchronizationContext, IDispatcher, IDispatcherProvider
         SetSynchronizationContext(this);
         foreach (var (d, s) in queue.GetConsumingEnumerable())
         {
-            try { d(s); }
+            try { d(s); After?.Invoke(); }
             catch (Exception e) { Error?.Invoke(e); }
             last = Environment.TickCount64;
             Interlocked.Decrement(ref pending);
