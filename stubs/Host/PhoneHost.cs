@@ -32,6 +32,7 @@ public sealed class PhoneHost : IDisposable
     ShellContent shown;
     NotificationService notifications;
     List<Element> menu = new();
+    IDispatcherProvider dispatchers;
 
     PhoneHost(string dataDir, Action<string> log)
     {
@@ -63,6 +64,7 @@ public sealed class PhoneHost : IDisposable
     int Boot()
     {
         new Device(store, this).Install();
+        dispatchers = DispatcherProvider.Current;
         DispatcherProvider.SetCurrent(loop);
         App = MauiProgram.CreateMauiApp();
         notifications = App.Services.GetService<INotificationService>() as NotificationService;
@@ -82,6 +84,7 @@ public sealed class PhoneHost : IDisposable
         Popup.Opened += OnPopup;
         loop.After = () =>
         {
+            if (window == null) return;
             // A page on the screen has its platform view: alerts it asked for are shown now.
             window.Page.IsPlatformEnabled = true;
             if (Shell.CurrentPage is { IsPlatformEnabled: false } page) page.IsPlatformEnabled = true;
@@ -194,25 +197,27 @@ public sealed class PhoneHost : IDisposable
     /// <summary>Runs one console command and returns what the screen shows after it.</summary>
     public string Run(string command)
     {
-        var parts = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-        if (parts.Length == 0) return "";
-        string arg(int i) => parts.Length > i ? parts[i] : throw new Refused("missing argument; try: help");
-        string rest() => parts.Length > 2 ? parts[2] : "";
-        bool num(out int n) => int.TryParse(arg(1), out n);
+        var words = command.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        var rest = words.Length > 1 ? words[1].Trim() : "";
+        var pair = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        var (target, arg) = (pair.ElementAtOrDefault(0) ?? "", pair.ElementAtOrDefault(1)?.Trim() ?? "");
+        var n = int.TryParse(target, out var number) ? number : 0;
         try
         {
-            return parts[0] switch
+            return words.ElementAtOrDefault(0) switch
             {
+                null => "",
                 "show" => Show(),
-                "tap" => num(out var n) ? Tap(n) : Tap(command.Trim()[4..]),
-                "type" => num(out var n) ? Type(n, rest()) : Type(arg(1), rest()),
-                "pick" => num(out var n) ? Pick(n, arg(2)) : Pick(arg(1), arg(2)),
-                "date" => num(out var n) ? SetDate(n, Date(arg(2))) : SetDate(arg(1), Date(arg(2))),
-                "set" => num(out var n) ? Set(n, double.Parse(arg(2))) : Set(arg(1), double.Parse(arg(2))),
-                "menu" => parts.Length == 1 ? Menu() : num(out var n) ? Menu(n) : Menu(command.Trim()[5..]),
+                "tap" => int.TryParse(rest, out var t) ? Tap(t) : Tap(rest),
+                "type" => n > 0 ? Type(n, arg) : Type(target, arg),
+                "pick" => n > 0 ? Pick(n, arg) : Pick(target, arg),
+                "date" => n > 0 ? SetDate(n, Date(arg)) : SetDate(target, Date(arg)),
+                "set" => n > 0 ? Set(n, double.Parse(arg)) : Set(target, double.Parse(arg)),
+                "menu" => rest == "" ? Menu() : int.TryParse(rest, out var m) ? Menu(m) : Menu(rest),
                 "back" => Back(),
                 "reminders" => string.Join("\n", Reminders.Select(r => $"{r.Schedule.NotifyTime:yyyy/MM/dd HH:mm} {r.Title}: {r.Description}").DefaultIfEmpty("(no reminders)")),
-                _ => "commands: show | type N text | tap N | pick N item | date N yyyy/MM/dd | set N value | menu [N] | back | reminders | quit",
+                _ => "commands: show | type N text | tap N | pick N item | date N yyyy/MM/dd | set N value | menu [N] | back | reminders | quit"
+                    + "\n(N is a line number, or a text the line shows)",
             };
         }
         catch (Exception e) when (e is Refused or FormatException)
@@ -325,7 +330,7 @@ public sealed class PhoneHost : IDisposable
 
     static void SetLine(Line l, double value)
     {
-        var control = Control<View>(l, "a stepper");
+        var control = l.Element is Stepper or Slider ? Control<View>(l, "") : throw new Refused($"line {l.N} is not a stepper");
         if (control is Stepper s && value >= s.Minimum && value <= s.Maximum) s.Value = value;
         else if (control is Slider sl && value >= sl.Minimum && value <= sl.Maximum) sl.Value = value;
         else throw new Refused($"line {l.N} takes no {value}");
@@ -342,9 +347,10 @@ public sealed class PhoneHost : IDisposable
             ((IWindow)window).Deactivated();
             ((IWindow)window).Destroying();
             App.Dispose();
+            DispatcherProvider.SetCurrent(dispatchers);
+            window = null;
             return 0;
         });
-        window = null;
         loop.Stop();
     }
 
