@@ -17,6 +17,7 @@ public partial class DatePickerDialogPopup : Popup
         this.selected = selected;
         this.marked = marked;
         month = new DateTime(selected.Year, selected.Month, 1);
+        ResultWhenUserTapsOutsideOfPopup = selected;
         ShowMonth();
     }
 

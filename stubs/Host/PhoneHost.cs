@@ -185,7 +185,7 @@ public sealed class PhoneHost : IDisposable
     {
         loop.Invoke(() =>
         {
-            if (popups.LastOrDefault() is { } popup) popup.Close();
+            if (popups.LastOrDefault() is { } popup) popup.Close(popup.ResultWhenUserTapsOutsideOfPopup);
             else if (Shell.GetBackButtonBehavior(Shell.CurrentPage) is { Command: { } command, IsEnabled: true } b) command.Execute(b.CommandParameter);
             else if (!((IWindow)window).BackButtonClicked()) Log("(nothing to go back to: the app would close)");
             return 0;

@@ -72,6 +72,9 @@ namespace CommunityToolkit.Maui.Views
 
         public bool IsOpen { get; private set; }
 
+        /// <summary>What the popup gives back when it is dismissed without a choice (the back button).</summary>
+        public object? ResultWhenUserTapsOutsideOfPopup { get; set; }
+
         internal Task<object?> Show(Page page)
         {
             Parent = page;

@@ -1,0 +1,23 @@
+using Host;
+
+namespace Torrivan.Tests;
+
+// The app on the phone stand-in against a freshly seeded server stand-in.
+public static class TestPhone
+{
+    // A new storage folder is a first start; passing an earlier one is a restart.
+    public static PhoneHost Start(string dataDir = null, bool freshServer = true)
+    {
+        if (freshServer) TestServer.Restart();
+        return PhoneHost.Start(dataDir ?? Directory.CreateTempSubdirectory("torrivan-").FullName);
+    }
+
+    public static PhoneHost SignIn(string userId = "demo01", string password = "abc123")
+    {
+        var phone = Start();
+        phone.Type("ユーザーID", userId);
+        phone.Type("パスワード", password);
+        phone.Tap("ログイン");
+        return phone;
+    }
+}
