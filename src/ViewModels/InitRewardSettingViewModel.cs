@@ -178,6 +178,7 @@ namespace Torrivan.ViewModels
                 return;
             }
             MyAppShell.User = result2.Data;
+            MyAppShell.SettingMenuItem(result2.Data.Id);
             await MyAppShell.GoToAsync("//MyPage", false);
         }
 
