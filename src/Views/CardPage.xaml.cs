@@ -36,10 +36,4 @@ public partial class CardPage : ContentPage
 		var selectedMeal = e.CurrentSelection.FirstOrDefault() as CardCategory;
 		((CollectionView)sender).ScrollTo(selectedMeal, ScrollToPosition.MakeVisible);
 	}
-
-    async void ToolbarItem_Clicked(object sender, EventArgs e)
-    {
-        var vm = BindingContext as CardViewModel;
-        await vm.Update();
-    }
 }
