@@ -77,6 +77,9 @@ public sealed class PhoneHost : IDisposable
         var handler = new WindowHandler();
         handler.SetMauiContext(context);
         window.Handler = handler;
+        var appHandler = new AppHandler();
+        appHandler.SetMauiContext(context);
+        Application.Current.Handler = appHandler;
         // The shell got its platform view: the window subscribes its alert manager (to the alert key above).
         typeof(Window).GetMethod("OnPageHandlerChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, [window.Page, EventArgs.Empty]);
         ((IWindow)window).Created();
@@ -359,6 +362,12 @@ public sealed class PhoneHost : IDisposable
 
     /// <summary>The window's handler: its platform view is a plain object, it only carries the MauiContext.</summary>
     sealed class WindowHandler() : ElementHandler<IWindow, object>(new PropertyMapper<IWindow, WindowHandler>())
+    {
+        protected override object CreatePlatformElement() => new();
+    }
+
+    /// <summary>The application's handler, as the platform gives it: it carries the MauiContext (animations find theirs there).</summary>
+    sealed class AppHandler() : ElementHandler<IApplication, object>(new PropertyMapper<IApplication, AppHandler>())
     {
         protected override object CreatePlatformElement() => new();
     }
