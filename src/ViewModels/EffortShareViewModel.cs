@@ -173,9 +173,8 @@ public partial class EffortShareViewModel : ObservableObject
             this.MinBloodPressure = record.Fit?.MinBloodPressure is null ? "-" : record.Fit.MinBloodPressure.ToString();
 
             // The night weight is preferred over the morning weight, because it is taken later in
-            // the day. An empty night string is not null, so it wins over the morning weight and
-            // then fails to parse.
-            var currentWeight = record.Fit?.NightWeight ?? (string.IsNullOrEmpty(record.Fit?.MorningWeight) ? "-" : record.Fit.MorningWeight);
+            // the day.
+            var currentWeight = string.IsNullOrEmpty(record.Fit?.NightWeight) ? (string.IsNullOrEmpty(record.Fit?.MorningWeight) ? "-" : record.Fit.MorningWeight) : record.Fit.NightWeight;
             var currentWeightDouble = ParseUtil.TryParseDouble(currentWeight);
             var targetWeightDouble = ParseUtil.TryParseDouble(user.MeasurementInfo.WeightGoal);
 
