@@ -180,9 +180,9 @@ public partial class EffortShareViewModel : ObservableObject
 
             if (currentWeightDouble is not null && targetWeightDouble is not null)
             {
-                // The remaining weight is floored at 0 once the goal is passed, and formatted to 1
-                // decimal place; for example a current 66.35 and a goal of 65 gives about 1.4.
-                var diff = Math.Max((double)currentWeightDouble - (double)targetWeightDouble, 0);
+                // The remaining weight is floored at 0 once the goal is passed, and rounded to 1
+                // decimal place, so 69.3 - 67 (2.2999... in double) is not cut to 2.2.
+                var diff = Math.Max(Math.Round((double)currentWeightDouble - (double)targetWeightDouble, 1), 0);
                 this.RemainingWeight = ParseUtil.FormatNumericString(diff.ToString(), 1);
             }
             else

@@ -367,7 +367,7 @@ public partial class TargetViewModel : ObservableObject
 
         if (currentWeight.HasValue && weightGoal.HasValue)
         {
-            double remainingWeightNum = Math.Max(currentWeight.Value - weightGoal.Value, 0);
+            double remainingWeightNum = Math.Max(Math.Round(currentWeight.Value - weightGoal.Value, 1), 0);
             RemainingWeight = ParseUtil.FormatNumericString(remainingWeightNum.ToString(), 1);
         }
 
