@@ -193,15 +193,14 @@ public partial class EffortShareViewModel : ObservableObject
         }
     }
 
-    /// <summary>
-    /// Waist and blood pressure are not reset here, so they keep the values from the last date that
-    /// had data.
-    /// </summary>
     private void ResetValue()
     {
         this.MorningWeight = "-";
         this.NightWeight = "-";
         this.StepCount = "-";
+        this.Waist = "-";
+        this.MaxBloodPressure = "-";
+        this.MinBloodPressure = "-";
         this.RemainingWeight = "-";
     }
 
