@@ -173,17 +173,16 @@ public partial class EffortShareViewModel : ObservableObject
             this.MinBloodPressure = record.Fit?.MinBloodPressure is null ? "-" : record.Fit.MinBloodPressure.ToString();
 
             // The night weight is preferred over the morning weight, because it is taken later in
-            // the day. An empty night string is not null, so it wins over the morning weight and
-            // then fails to parse.
-            var currentWeight = record.Fit?.NightWeight ?? (string.IsNullOrEmpty(record.Fit?.MorningWeight) ? "-" : record.Fit.MorningWeight);
+            // the day.
+            var currentWeight = string.IsNullOrEmpty(record.Fit?.NightWeight) ? (string.IsNullOrEmpty(record.Fit?.MorningWeight) ? "-" : record.Fit.MorningWeight) : record.Fit.NightWeight;
             var currentWeightDouble = ParseUtil.TryParseDouble(currentWeight);
             var targetWeightDouble = ParseUtil.TryParseDouble(user.MeasurementInfo.WeightGoal);
 
             if (currentWeightDouble is not null && targetWeightDouble is not null)
             {
-                // The remaining weight is floored at 0 once the goal is passed, and formatted to 1
-                // decimal place; for example a current 66.35 and a goal of 65 gives about 1.4.
-                var diff = Math.Max((double)currentWeightDouble - (double)targetWeightDouble, 0);
+                // The remaining weight is floored at 0 once the goal is passed, and rounded to 1
+                // decimal place, so 69.3 - 67 (2.2999... in double) is not cut to 2.2.
+                var diff = Math.Max(Math.Round((double)currentWeightDouble - (double)targetWeightDouble, 1), 0);
                 this.RemainingWeight = ParseUtil.FormatNumericString(diff.ToString(), 1);
             }
             else
@@ -194,15 +193,14 @@ public partial class EffortShareViewModel : ObservableObject
         }
     }
 
-    /// <summary>
-    /// Waist and blood pressure are not reset here, so they keep the values from the last date that
-    /// had data.
-    /// </summary>
     private void ResetValue()
     {
         this.MorningWeight = "-";
         this.NightWeight = "-";
         this.StepCount = "-";
+        this.Waist = "-";
+        this.MaxBloodPressure = "-";
+        this.MinBloodPressure = "-";
         this.RemainingWeight = "-";
     }
 
