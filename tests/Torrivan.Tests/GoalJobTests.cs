@@ -7,15 +7,6 @@ namespace Torrivan.Tests;
 // screen's rules.
 public class GoalJobTests
 {
-    static PhoneHost SignIn(string dir)
-    {
-        var phone = TestPhone.Start(dir);
-        phone.Type("ユーザーID", "demo01");
-        phone.Type("パスワード", "abc123");
-        phone.Tap("ログイン");
-        return phone;
-    }
-
     static TargetViewModel Goal(PhoneHost phone) => phone.OnUi(() => (TargetViewModel)phone.Shell.CurrentPage.BindingContext);
 
     static int Days(PhoneHost phone) => phone.OnUi(() => Goal(phone).XAxesStep[0].Labels.Count);
@@ -24,7 +15,7 @@ public class GoalJobTests
     public void Comment_RefusesEmptyOrOver500AndSavesValid()
     {
         var dir = Directory.CreateTempSubdirectory("torrivan-").FullName;
-        using (var phone = SignIn(dir))
+        using (var phone = TestPhone.SignIn(dataDir: dir))
         {
             phone.Tap("記録");
             phone.Tap("前日");
@@ -50,7 +41,7 @@ public class GoalJobTests
     public void GoalScreen_ShowsProgressAndKeepsChartChoice()
     {
         var dir = Directory.CreateTempSubdirectory("torrivan-").FullName;
-        using (var phone = SignIn(dir))
+        using (var phone = TestPhone.SignIn(dataDir: dir))
         {
             // Start 72.0, goal 67.0, now 69.3 on day 35 of 90: 2.7 / 5 achieved; the plan for day 40
             // is 72 - 5 * 40 / 90 = 69.8, already passed.

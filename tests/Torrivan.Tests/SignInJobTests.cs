@@ -9,14 +9,7 @@ public class SignInJobTests
 {
     readonly string dir = Directory.CreateTempSubdirectory("torrivan-").FullName;
 
-    PhoneHost SignIn(string userId = "demo01", string password = "abc123")
-    {
-        var phone = TestPhone.Start(dir);
-        phone.Type("ユーザーID", userId);
-        phone.Type("パスワード", password);
-        phone.Tap("ログイン");
-        return phone;
-    }
+    PhoneHost SignIn(string userId = "demo01", string password = "abc123") => TestPhone.SignIn(userId, password, dir);
 
     static string Saved(PhoneHost phone) => phone.OnUi(() => PreferencesUtil.GetUserId().Result + "/" + PreferencesUtil.GetPassword().Result);
 

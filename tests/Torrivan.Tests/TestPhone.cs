@@ -12,9 +12,9 @@ public static class TestPhone
         return PhoneHost.Start(dataDir ?? Directory.CreateTempSubdirectory("torrivan-").FullName);
     }
 
-    public static PhoneHost SignIn(string userId = "demo01", string password = "abc123")
+    public static PhoneHost SignIn(string userId = "demo01", string password = "abc123", string dataDir = null)
     {
-        var phone = Start();
+        var phone = Start(dataDir);
         phone.Type("ユーザーID", userId);
         phone.Type("パスワード", password);
         phone.Tap("ログイン");
