@@ -164,6 +164,9 @@ public partial class CardViewModel : ObservableObject
                 // dropped along with their handlers.
                 i.PropertyChanged += QuantityChanged;
             }
+            // The copied quantities and MinCardCount may differ from before, so the button state
+            // is rechecked by the same rule.
+            QuantityChanged(null, new System.ComponentModel.PropertyChangedEventArgs(nameof(Card.Quantity)));
 
 
             foreach (var c in result.Data.CardCategories)
@@ -191,8 +194,7 @@ public partial class CardViewModel : ObservableObject
 
     /// <summary>
     /// The update button is enabled only while the total quantity across all cards is at least
-    /// MinCardCount. This runs only when a quantity changes, so the button state is not rechecked
-    /// after Load.
+    /// MinCardCount. This runs when a quantity changes and at the end of Load.
     /// </summary>
     private void QuantityChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
     {

@@ -33,6 +33,24 @@ public class SettingsJobTests
         Assert.Empty(phone.Errors);
     }
 
+    [Fact]
+    public void CardSettings_ButtonFollowsTheMinimumEachTimeTheTabLoads()
+    {
+        using var phone = TestPhone.SignIn();
+        phone.Tap("カード");
+        Assert.Contains("[toolbar] 設定する  (disabled)", phone.Set("早歩きをする", 0));
+        phone.Tap("目標");
+        Assert.DoesNotContain("(disabled)", phone.Tap("カード"));
+        phone.Menu("測定情報");
+        phone.Type("開始体重", "71.0");
+        phone.Type("目標体重", "62.5");
+        phone.Tap("設定する");
+        phone.Menu("マイページ");
+        var held = phone.Tap("カード");
+        Assert.Contains("1 日 6枚を目安", held);
+        Assert.Contains("[toolbar] 設定する  (disabled)", held);
+    }
+
     [Theory]
     [InlineData("80", "66", 10)] // 14 kg * 7000 kcal / 90 days = 1088 kcal a day: 10 cards, floored
     [InlineData("72", "71", 1)] // 77 kcal a day floors to 0: never below 1
