@@ -149,10 +149,10 @@ public partial class EffortShareViewModel : ObservableObject
     {
         var user = MyAppShell.User;
         var record = user.Records.Find(r => r.Date == this.selectedDate);
-        // record is used without a null check, so a date with no matching record throws here. The
-        // lookup compares the full DateTime, time included, not just the date.
-        Debug.WriteLine($"fit: {record.Fit}");
-        if (!record.Fit.Valid)
+        // The lookup compares the full DateTime, time included, not just the date. A date with no
+        // matching record goes the way of a record without fit data.
+        Debug.WriteLine($"fit: {record?.Fit}");
+        if (record is null || !record.Fit.Valid)
         {
             this.HasFitData = false;
             this.ResetValue();

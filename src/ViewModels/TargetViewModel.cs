@@ -362,6 +362,8 @@ public partial class TargetViewModel : ObservableObject
                 else
                     NextRemain = ParseUtil.FormatNumericString(remainingPredictWeight.ToString(), 1);
             }
+            else
+                NextRemain = "0";
         }
 
 
@@ -370,6 +372,8 @@ public partial class TargetViewModel : ObservableObject
             double remainingWeightNum = Math.Max(Math.Round(currentWeight.Value - weightGoal.Value, 1), 0);
             RemainingWeight = ParseUtil.FormatNumericString(remainingWeightNum.ToString(), 1);
         }
+        else
+            RemainingWeight = "0";
 
         if (this.UsePreference)
         {
@@ -397,8 +401,9 @@ public partial class TargetViewModel : ObservableObject
             double achievedRate = Math.Max(weightStart.Value - currentWeight.Value, 0) / (weightStart.Value - weightGoal.Value);
             AchievedRate = Math.Min(achievedRate, 1);
         }
-        if (currentWeight != null)
-            CurrentWeightTxt = currentWeight.Value.ToString();
+        // The view model is shared by every user signed in during a run, so a missing weight shows
+        // the starting "0" and not the previous user's.
+        CurrentWeightTxt = currentWeight?.ToString() ?? "0";
     }
 
     private void HandleSelectedDateChange(object recipient, RecordViewModel.SelectedDateChangeMessage message)

@@ -90,6 +90,37 @@ public class GoalJobTests
     }
 
     [Fact]
+    public void GoalScreen_UserWithoutWeightSeesZeroNotTheLastNumbers()
+    {
+        using var phone = TestPhone.SignIn();
+        string Load(double? current)
+        {
+            phone.OnUi(() =>
+            {
+                var user = ((AppShell)phone.Shell).User;
+                (user.MeasurementInfo.WeightStart, user.MeasurementInfo.WeightGoal, user.CurrentWeight) = ("80", "70", current);
+                return Goal(phone).Load();
+            });
+            return phone.Show();
+        }
+        Assert.Contains("次の目標(40日)まであと 6.4 kg", Load(82));
+        var screen = Load(null);
+        foreach (var text in new[] { "現在の体重 0 kg", "次の目標(40日)まであと 0 kg", "目標体重まであと 0 kg" })
+            Assert.Contains(text, screen);
+    }
+
+    [Fact]
+    public void EffortShare_DateWithoutRecordEntryShowsNoRecord()
+    {
+        using var phone = TestPhone.SignIn();
+        phone.Menu("取り組み情報共有");
+        var screen = phone.SetDate("記録日選択", DateTime.Today.AddDays(-35));
+        Assert.Equal(["エラー: 指定日には記録がありません"], phone.Alerts);
+        Assert.Contains("[取り組み情報共有]  (disabled)", screen);
+        Assert.Empty(phone.Errors);
+    }
+
+    [Fact]
     public void EffortShare_ShowsTheDayAndSharesIt()
     {
         using var phone = TestPhone.SignIn();
