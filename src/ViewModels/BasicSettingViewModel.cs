@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.Extensions.Logging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Torrivan.Services;
@@ -370,7 +371,7 @@ namespace Torrivan.ViewModels
             }
             request.KihonJouhou.UserSeibetu = sex;
             // This produces a date like 1970/01/01.
-            request.KihonJouhou.UserSeinengappi = BirthDate.ToString("yyyy/MM/dd");
+            request.KihonJouhou.UserSeinengappi = BirthDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
             // Empty optional fields are sent as empty strings, not null.
             request.KihonJouhou.SankasyaKinmusaki = Organization ?? "";
             request.KihonJouhou.Denwabangou = Tel ?? "";

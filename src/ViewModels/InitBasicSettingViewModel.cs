@@ -1,3 +1,4 @@
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Torrivan.Models.Ui;
@@ -277,7 +278,7 @@ public partial class InitBasicSettingViewModel : ObservableObject
         personalInfo.Sex = sex;
         // Stored in the same yyyy/MM/dd form that ParseUtil.TryParseDate is expected to read back
         // in Load.
-        personalInfo.Birthday = BirthDate.ToString("yyyy/MM/dd");
+        personalInfo.Birthday = BirthDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
         // Null optional fields are saved as empty strings.
         personalInfo.Organization = Organization ?? "";
         personalInfo.Tel = Tel ?? "";

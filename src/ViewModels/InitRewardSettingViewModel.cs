@@ -1,3 +1,4 @@
+using System.Globalization;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -127,7 +128,7 @@ namespace Torrivan.ViewModels
             var info = user.MeasurementInfo;
             // Throws if DurationStart has no value, so the measurement profile must be complete
             // before this screen saves.
-            request.SokuteiJouhou.GenryoKaisiHiduke = info.DurationStart.Value.ToString("yyyy/MM/dd");
+            request.SokuteiJouhou.GenryoKaisiHiduke = info.DurationStart.Value.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
             request.SokuteiJouhou.GenryoJissiKikan = info.DurationDiet;
             request.SokuteiJouhou.GenryoIjiKikan = info.DurationKeep;
             request.SokuteiJouhou.Sintyo = info.Height;

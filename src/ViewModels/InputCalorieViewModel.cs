@@ -1,3 +1,4 @@
+using System.Globalization;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -59,7 +60,7 @@ namespace Torrivan.ViewModels
 
             // The date is compared as "yyyy/MM/dd" text, so InputDate must use that same format.
             // Records with no date never match.
-            Record record = MyAppShell.User.Records.Find(i => string.Equals(i.Date?.ToString("yyyy/MM/dd"), InputDate));
+            Record record = MyAppShell.User.Records.Find(i => string.Equals(i.Date?.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), InputDate));
 
             IsLoading = true;
             var result = await _apiService.GetMyCards();

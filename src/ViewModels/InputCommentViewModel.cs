@@ -1,3 +1,4 @@
+using System.Globalization;
 using System;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -75,7 +76,7 @@ namespace Torrivan.ViewModels
             // Resets live checking on each load, so a reloaded comment does not show stale errors.
             needValidate = false;
 
-            Record record = MyAppShell.User.Records.Find(i => String.Equals(i.Date?.ToString("yyyy/MM/dd"), InputDate));
+            Record record = MyAppShell.User.Records.Find(i => String.Equals(i.Date?.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), InputDate));
             // The existing comment is kept when no record exists for the date.
             if (record != null)
             {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Torrivan.Services;
@@ -46,7 +47,7 @@ namespace Torrivan.ViewModels
 
              // The record is found by matching its date formatted as "yyyy/MM/dd" against
              // InputDate. With no match, no event starts ticked.
-             Record record = MyAppShell.User!.Records.Find(i => string.Equals(i.Date?.ToString("yyyy/MM/dd"), InputDate));
+             Record record = MyAppShell.User!.Records.Find(i => string.Equals(i.Date?.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), InputDate));
              List<string> eventIds = new();
             if (record != null)
             {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Torrivan.Services;
 using Torrivan.Models.Api;
 using Torrivan.Models.Ui;
@@ -234,7 +235,7 @@ namespace Torrivan.ViewModels
             // Matches the record whose date, formatted as "yyyy/MM/dd", equals the "date" query
             // value, so InputDate must use that exact format. With no match the fields keep their
             // previous values.
-            Record record = MyAppShell!.User!.Records.Find(i => string.Equals(i.Date?.ToString("yyyy/MM/dd"), InputDate));
+            Record record = MyAppShell!.User!.Records.Find(i => string.Equals(i.Date?.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), InputDate));
             if (record != null)
             {
                 LoadWeight(record);

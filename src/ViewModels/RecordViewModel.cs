@@ -1,3 +1,4 @@
+using System.Globalization;
 using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -193,7 +194,7 @@ public partial class RecordViewModel : ObservableObject
     {
         // The date goes into the route query with slashes, so the target pages have to parse this
         // exact format.
-        string date = SelectedDate.ToString("yyyy/MM/dd");
+        string date = SelectedDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
 
         await MyAppShell!.GoToAsync($"InputWeightStepPage?date={date}");
     }
@@ -201,7 +202,7 @@ public partial class RecordViewModel : ObservableObject
     [RelayCommand]
     async Task OpenCalorieCard()
     {
-        string date = SelectedDate.ToString("yyyy/MM/dd");
+        string date = SelectedDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
 
         await MyAppShell!.GoToAsync($"InputCalorieCardPage?date={date}");
     }
@@ -209,7 +210,7 @@ public partial class RecordViewModel : ObservableObject
     [RelayCommand]
     async Task OpenEvent()
     {
-        string date = SelectedDate.ToString("yyyy/MM/dd");
+        string date = SelectedDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
 
         await MyAppShell!.GoToAsync($"InputEventPage?date={date}");
     }
@@ -217,7 +218,7 @@ public partial class RecordViewModel : ObservableObject
     [RelayCommand]
     async Task OpenComment()
     {
-        string date = SelectedDate.ToString("yyyy/MM/dd");
+        string date = SelectedDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
 
         await MyAppShell!.GoToAsync($"InputCommentPage?date={date}");
     }

@@ -96,6 +96,18 @@ public class RecordJobTests
         Assert.Contains("時: 23 v", Line(s, 9));
     }
 
+    [Fact]
+    public void WeightStep_OpensAndSavesTheDayOnADeviceWritingDatesWithDashes() => TestPhone.WithDashDates(() =>
+    {
+        using var phone = Record();
+        phone.Tap("前日");
+        Assert.Contains("体重(kg): 69.3", phone.Tap("体重・歩数"));
+        phone.Type(12, "8000");
+        phone.Tap("登録する");
+        Assert.Equal(["完了: 更新しました。"], phone.Alerts);
+        Assert.Equal(8000, RecordOf(phone, Today.AddDays(-1)).Fit.StepCount);
+    });
+
     // Morning and night weight, steps, waist, highest and lowest blood pressure, in their screen lines.
     static readonly (int Line, string Range)[] Fields = [(4, "20〜250"), (8, "20〜250"), (12, "0〜99999"), (13, "40〜250"), (14, "60〜300"), (15, "30〜150")];
 

@@ -98,6 +98,16 @@ public class SettingsJobTests
     }
 
     [Fact]
+    public void BasicInfo_SendsTheBirthDateWithSlashesOnADeviceWritingDatesWithDashes() => TestPhone.WithDashDates(() =>
+    {
+        using var phone = TestPhone.SignIn();
+        phone.Menu("基本情報");
+        phone.Tap("設定する");
+        Assert.Equal([Saved], phone.Alerts);
+        Assert.Equal("1985/04/12", phone.OnUi(() => ((AppShell)phone.Shell).User.SettingsResponse.KihonJouhou.UserSeinengappi));
+    });
+
+    [Fact]
     public void MeasurementInfo_OpensSaved_ChecksRanges_SavesFormattedAndReloads()
     {
         using var phone = TestPhone.SignIn();

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Host;
 
 namespace Torrivan.Tests;
@@ -19,5 +20,15 @@ public static class TestPhone
         phone.Type("パスワード", password);
         phone.Tap("ログイン");
         return phone;
+    }
+
+    // Runs a test on a device whose culture writes dates with dashes ("yyyy/MM/dd" gives 2026-12-14).
+    public static void WithDashDates(Action test)
+    {
+        var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        culture.DateTimeFormat.DateSeparator = "-";
+        CultureInfo.DefaultThreadCurrentCulture = culture;
+        try { test(); }
+        finally { CultureInfo.DefaultThreadCurrentCulture = null; }
     }
 }
