@@ -114,9 +114,8 @@ public partial class RecordViewModel : ObservableObject
         DietStart = MyAppShell!.User.Duration.Start;
         RefreshCheckIcon();
 
-        // This compares the full DateTime rather than the Date, so a start time later than
-        // midnight today also counts as ahead.
-        if (DietStart > DateTime.Today)
+        // Only the date part is compared, so a start later today is not ahead.
+        if (DietStart.Date > DateTime.Today)
         {
             ShowAheadLb = true;
             ShowNormalLb = false;
