@@ -2,7 +2,6 @@
 
 namespace Torrivan
 {
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.1.99.45")]
 	public partial class Resource
 	{
 		public partial class Color
