@@ -54,18 +54,18 @@ namespace Torrivan
             var userId = User.Id;
             var name = User.PersonalInfo.Name;
             var append = $"\n\nサポート精度向上のため以下の情報を削除せずに、お問い合わせくださいますようお願いします。\nユーザーID: {userId}\nお名前: {name}";
-            var repoReceiver = "support@inquiry.example";
+            var inquiryReceiver = "support@inquiry.example";
             if (DeviceInfo.Platform == DevicePlatform.Android)
             {
                 var subject = "お問合せ(Androidアプリ)";
                 // Subject and body are placed in the mailto URI without escaping, so their line
                 // breaks and Japanese text go to the mail app as written.
-                await Launcher.TryOpenAsync($"mailto:{repoReceiver}?subject={subject}&body={append}");
+                await Launcher.TryOpenAsync($"mailto:{inquiryReceiver}?subject={subject}&body={append}");
             }
             else
             {
                 var subject = "お問合せ(iPhoneアプリ)";
-                await Launcher.TryOpenAsync($"mailto:{repoReceiver}?subject={subject}&body={append}");
+                await Launcher.TryOpenAsync($"mailto:{inquiryReceiver}?subject={subject}&body={append}");
             }
         }
 

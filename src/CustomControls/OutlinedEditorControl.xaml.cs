@@ -63,11 +63,11 @@ public partial class OutlinedEditorControl : Microsoft.Maui.Controls.Grid
 
     static void OnErrorMsgPropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        var errorBridge = (OutlinedEditorControl)bindable;
+        var control = (OutlinedEditorControl)bindable;
         // BorderColor and ErrorMsgVisible are computed, so bindings only refresh when change
         // notifications for them are raised here.
-        errorBridge.OnPropertyChanged(nameof(errorBridge.ErrorMsgVisible));
-        errorBridge.OnPropertyChanged(nameof(errorBridge.BorderColor));
+        control.OnPropertyChanged(nameof(control.ErrorMsgVisible));
+        control.OnPropertyChanged(nameof(control.BorderColor));
     }
 
     public Color BorderColor

@@ -133,9 +133,9 @@ public partial class OutlinedEntryControl : Grid
     private static void OnErrorMsgPropertyChanged(BindableObject bindable,
        object? oldValue, object? newValue)
     {
-        var obj = (OutlinedEntryControl)bindable;
-        obj.OnPropertyChanged(nameof(ErrorMsgVisible));
-        obj.OnPropertyChanged(nameof(BorderColor));
+        var control = (OutlinedEntryControl)bindable;
+        control.OnPropertyChanged(nameof(ErrorMsgVisible));
+        control.OnPropertyChanged(nameof(BorderColor));
     }
     public Color BorderColor
     {
