@@ -70,13 +70,13 @@ public class ApiService : IApiService
                 { "parameter[0]","S005000000" },
                 { "parameter[1]","0000000002" }
             };
-            var request = new LoginRequest
+            var param2 = new LoginRequest
             {
                 UserId = userId,
                 Password = password,
                 LoginKbn = "1"
             }.ToXML();
-            parameter.Add("parameter[2]", request);
+            parameter.Add("parameter[2]", param2);
 
             var content = new FormUrlEncodedContent(parameter);
             // Sets the form content type explicitly on the content headers.
@@ -153,9 +153,9 @@ public class ApiService : IApiService
         {
             // Records are always requested for at least 180 days, or more when the program has run
             // longer. For example, 30 elapsed days gives 180, and 250 gives 250.
-            int orderNumber = Math.Max(user.Duration.Elapsed, 180);
+            int dayCount = Math.Max(user.Duration.Elapsed, 180);
 
-            var userRecordsResult = await GetUserRecords(orderNumber);
+            var userRecordsResult = await GetUserRecords(dayCount);
             if (userRecordsResult.Error != null)
             {
                 result.Error = userRecordsResult.Error;
@@ -353,16 +353,16 @@ public class ApiService : IApiService
                 TextReader reader = new StringReader(responseBody);
                 ErrorResponse? errorResponse = serializer.Deserialize(reader) as ErrorResponse;
 
-                var rslt = new ApiResult<object>();
+                var result = new ApiResult<object>();
                 // Any ErrLevel other than "0" is a failure here, including a missing level, as
                 // long as the body parsed as an error. Login differs: there an empty level counts
                 // as success.
                 if (errorResponse != null && errorResponse.ErrLevel != "0")
                 {
-                    rslt.Error = FilterServerError(errorResponse);
+                    result.Error = FilterServerError(errorResponse);
                 }
                 // A result with neither Error nor Data means the save succeeded.
-                return rslt;
+                return result;
             }
         }
         catch (Exception ex)
@@ -413,12 +413,12 @@ public class ApiService : IApiService
                 TextReader reader = new StringReader(responseBody);
                 ErrorResponse? errorResponse = serializer.Deserialize(reader) as ErrorResponse;
 
-                var rslt = new ApiResult<object>();
+                var result = new ApiResult<object>();
                 if (errorResponse != null && errorResponse.ErrLevel != "0")
                 {
-                    rslt.Error = FilterServerError(errorResponse);
+                    result.Error = FilterServerError(errorResponse);
                 }
-                return rslt;
+                return result;
             }
         }
         catch (Exception ex)
@@ -474,12 +474,12 @@ public class ApiService : IApiService
                 TextReader reader = new StringReader(responseBody);
                 ErrorResponse? errorResponse = serializer.Deserialize(reader) as ErrorResponse;
 
-                var rslt = new ApiResult<object>();
+                var result = new ApiResult<object>();
                 if (errorResponse != null && errorResponse.ErrLevel != "0")
                 {
-                    rslt.Error = FilterServerError(errorResponse);
+                    result.Error = FilterServerError(errorResponse);
                 }
-                return rslt;
+                return result;
             }
 
         }
@@ -517,14 +517,12 @@ public class ApiService : IApiService
 
             // The new password is sent twice, as the value and its confirmation, so the two always
             // match.
-            var param3content = new ChangePasswordRequestParam3
+            string param3 = new ChangePasswordRequestParam3
             {
                 Password = currentPassword,
                 Password2 = newPassword,
                 Password3 = newPassword
-            };
-
-            string param3 = param3content.ToXML();
+            }.ToXML();
 
             parameter.Add("parameter[3]", param3);
 
@@ -540,12 +538,12 @@ public class ApiService : IApiService
                 TextReader reader = new StringReader(responseBody);
                 ErrorResponse? errorResponse = serializer.Deserialize(reader) as ErrorResponse;
 
-                var rslt = new ApiResult<object>();
+                var result = new ApiResult<object>();
                 if (errorResponse != null && errorResponse.ErrLevel != "0")
                 {
-                    rslt.Error = FilterServerError(errorResponse);
+                    result.Error = FilterServerError(errorResponse);
                 }
-                return rslt;
+                return result;
             }
         }
         catch (Exception ex)
@@ -651,12 +649,12 @@ public class ApiService : IApiService
                 {
                     // A body with no ErrCode is assumed to be the raw cards document; a null
                     // result here throws and is logged, then the generic error is returned.
-                    CardsRawResponse? cardsResponse = serializer.Deserialize(reader) as CardsRawResponse;
+                    CardsRawResponse? cardsRawResponse = serializer.Deserialize(reader) as CardsRawResponse;
                     // The card categories and the cards arrive as XML text nested inside elements
                     // of the outer response, so each is deserialized a second time with its own
                     // root type.
-                    string cardCategories = cardsResponse!.O0000000002;
-                    string cards = cardsResponse!.O0000000003;
+                    string cardCategories = cardsRawResponse!.O0000000002;
+                    string cards = cardsRawResponse!.O0000000003;
 
                     XmlSerializer cardCategoriesSerializer = new XmlSerializer(typeof(CardCategoryRootData));
                     XmlSerializer cardsSerializer = new XmlSerializer(typeof(CardRootData));
@@ -741,11 +739,11 @@ public class ApiService : IApiService
                 
                 if (errorResponse == null || errorResponse.ErrCode == null)
                 {
-                    MyCardsResponse? eventsResponse = serializer.Deserialize(reader) as MyCardsResponse;
+                    MyCardsResponse? myCardsResponse = serializer.Deserialize(reader) as MyCardsResponse;
                     return new ApiResult<MyCardsResponse>
                     {
                         Error = null,
-                        Data = eventsResponse
+                        Data = myCardsResponse
                     };
                 } else
                 {
@@ -794,14 +792,14 @@ public class ApiService : IApiService
                 TextReader reader = new StringReader(responseBody);
                 ErrorResponse? errorResponse = serializer.Deserialize(reader) as ErrorResponse;
 
-                var rslt = new ApiResult<object>();
+                var result = new ApiResult<object>();
                 // A parsed error with a level other than "0" is reported; anything else counts as
                 // success.
                 if (errorResponse != null && errorResponse.ErrLevel != "0")
                 {
-                    rslt.Error = FilterServerError(errorResponse);
+                    result.Error = FilterServerError(errorResponse);
                 }
-                return rslt;
+                return result;
             }
         }
         catch (Exception ex)

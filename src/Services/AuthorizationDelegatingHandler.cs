@@ -58,9 +58,9 @@ namespace Torrivan.Services
                     var originalRequest = await CopyHttpRequestMessage(request);
 
                     // ログインリクエスト
-                    var headerProps = new Dictionary<string, string>();
-                    headerProps.Add("parameter[0]", "S005000000");
-                    headerProps.Add("parameter[1]", "0000000002");
+                    var parameter = new Dictionary<string, string>();
+                    parameter.Add("parameter[0]", "S005000000");
+                    parameter.Add("parameter[1]", "0000000002");
                     var userId = await PreferencesUtil.GetUserId();
                     var password = await PreferencesUtil.GetPassword();
                     var loginRequest = new LoginRequest
@@ -69,11 +69,10 @@ namespace Torrivan.Services
                         Password = password,
                         LoginKbn = "1"
                     };
-                    var loginRequestXMLStr = loginRequest.ToXML();
-                    headerProps.Add("parameter[2]", loginRequestXMLStr);
+                    parameter.Add("parameter[2]", loginRequest.ToXML());
                     // The same request object is reused for the login call, so its method, URI and
                     // headers stay those of the original request.
-                    request.Content = new FormUrlEncodedContent(headerProps);
+                    request.Content = new FormUrlEncodedContent(parameter);
 
                     var retryResponse = await base.SendAsync(request, cancellationToken);
                     // レスポンスXMLを取得する

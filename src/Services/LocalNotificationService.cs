@@ -47,12 +47,12 @@ namespace Torrivan.Services
             _logger = loggerFactory.CreateLogger("LocalNotificationService");
             _notificationService = notificationService;
 
-            using (var appSettingsIo = Assembly.GetExecutingAssembly().GetManifestResourceStream("Torrivan.Resources.appsettings.json"))
+            using (var appSettingsStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Torrivan.Resources.appsettings.json"))
             {
-                if (appSettingsIo != null)
+                if (appSettingsStream != null)
                 {
                     var configuration = new ConfigurationBuilder()
-                         .AddJsonStream(appSettingsIo)
+                         .AddJsonStream(appSettingsStream)
                          .Build();
 
                     // GetRequiredSection throws when the "Notification" section is absent, so a
@@ -143,8 +143,7 @@ namespace Torrivan.Services
                     // Days until each reminder: with deferment 5 and interval 0, the reminders
                     // fall on days 5, 6, 7 and so on; with interval 2 they fall on days 5, 8, 11.
                     var deferment = _defermentDate + i * (_intervalDay + 1);
-                    var message = _message.Replace("{0}", deferment.ToString());
-                    request.Description = message;
+                    request.Description = _message.Replace("{0}", deferment.ToString());
                     // The time is midnight today plus the days and _hour, so 5 days and hour 7
                     // means 07:00 five days from now in local time.
                     request.Schedule.NotifyTime = DateTime.Today.AddDays(deferment).AddHours(_hour);

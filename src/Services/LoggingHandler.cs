@@ -71,12 +71,12 @@ namespace Torrivan.Services
                 for (int j = 0; j <= message.Length / maxLogSize; j++)
                 {
                     int startPosition = j * maxLogSize;
-                    int endPosition = maxLogSize;
+                    int chunkLength = maxLogSize;
                     if (j == message.Length / maxLogSize)
                     {
-                        endPosition = message.Length - j * maxLogSize;
+                        chunkLength = message.Length - j * maxLogSize;
                     }
-                    _logger.LogInformation($"{DateTime.Now} {message.Substring(startPosition, endPosition)}");
+                    _logger.LogInformation($"{DateTime.Now} {message.Substring(startPosition, chunkLength)}");
                 }
             }
         }

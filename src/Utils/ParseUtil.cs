@@ -11,9 +11,9 @@ namespace Torrivan.Utils
         public static double? TryParseDouble(string text)
         {
             double? result = null;
-            if (double.TryParse(text, out double weight))
+            if (double.TryParse(text, out double value))
             {
-                result = weight;
+                result = value;
             }
             return result;
         }
@@ -21,9 +21,9 @@ namespace Torrivan.Utils
         public static float? TryParseFloat(string text)
         {
             float? result = null;
-            if (float.TryParse(text, out float weight))
+            if (float.TryParse(text, out float value))
             {
-                result = weight;
+                result = value;
             }
             return result;
         }
@@ -33,9 +33,9 @@ namespace Torrivan.Utils
         /// </summary>
         public static int TryParseInt(string text, int defaultValue)
         {
-            if (int.TryParse(text, out int weight))
+            if (int.TryParse(text, out int value))
             {
-                return weight;
+                return value;
             }
             return defaultValue;
         }
@@ -43,9 +43,9 @@ namespace Torrivan.Utils
         public static int? TryParseInt(string text)
         {
             int? result = null;
-            if (int.TryParse(text, out int step))
+            if (int.TryParse(text, out int value))
             {
-                result = step;
+                result = value;
             }
             return result;
         }
@@ -81,9 +81,9 @@ namespace Torrivan.Utils
             return "";
         }
 
-        public static DateTime? TryParseDate(string birth)
+        public static DateTime? TryParseDate(string text)
         {
-            if (DateTime.TryParse(birth, out DateTime date))
+            if (DateTime.TryParse(text, out DateTime date))
             {
                 return date;
             }
@@ -107,14 +107,14 @@ namespace Torrivan.Utils
         /// Accepts only 10 to 15 characters, each a digit or hyphen. For example, 090-1234-5678
         /// passes.
         /// </summary>
-        public static bool ValidTel(string email)
+        public static bool ValidTel(string tel)
         {
-            if (string.IsNullOrEmpty(email) || email.Length > 50)
+            if (string.IsNullOrEmpty(tel) || tel.Length > 50)
             {
                 return false;
             }
-            var emailPattern = new System.Text.RegularExpressions.Regex(@"^[0-9-]{10,15}$");
-            return emailPattern.IsMatch(email);
+            var telPattern = new System.Text.RegularExpressions.Regex(@"^[0-9-]{10,15}$");
+            return telPattern.IsMatch(tel);
         }
 
         /// <summary>

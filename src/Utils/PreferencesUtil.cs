@@ -37,14 +37,12 @@ public static class PreferencesUtil
     /// </summary>
     public static async Task<string> GetUserId()
     {
-        var text = await SecureStorage.Default.GetAsync(userId_key);
-        return text;
+        return await SecureStorage.Default.GetAsync(userId_key);
     }
 
     public static async Task<string> GetPassword()
     {
-        var text = await SecureStorage.Default.GetAsync(password_key);
-        return text;
+        return await SecureStorage.Default.GetAsync(password_key);
     }
 
 
