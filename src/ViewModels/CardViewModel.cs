@@ -112,12 +112,12 @@ public partial class CardViewModel : ObservableObject
         {
             // Converts the kilograms to lose into calories at 7000 kcal per kg; for example a
             // start of 70 and a goal of 65 gives 35000 kcal.
-            var weightDelta = (weightStart - weightGoal) * 7000;
-            var weightCalPerDay = weightDelta / dietDays;
+            var decKcal = (weightStart - weightGoal) * 7000;
+            var decKcalPerDay = decKcal / dietDays;
             // Each card stands for 100 kcal a day, so the daily deficit divided by 100 and floored
             // is the card count, never below 1. For example 35000 kcal over 60 days is about 583
             // kcal a day, which gives 5 cards.
-            var count = Math.Max(Math.Floor((double)weightCalPerDay / 100), 1);
+            var count = Math.Max(Math.Floor((double)decKcalPerDay / 100), 1);
             this.MinCardCount = Convert.ToInt32(count);
         }
 
@@ -154,10 +154,10 @@ public partial class CardViewModel : ObservableObject
             {
                 // Quantities saved on the user's cards are copied onto the fresh server list,
                 // matched by Id.
-                var vm = userCards.Find(c => c.Id == i.Id);
-                if (vm != null)
+                var userCard = userCards.Find(c => c.Id == i.Id);
+                if (userCard != null)
                 {
-                    i.Quantity = vm.Quantity;
+                    i.Quantity = userCard.Quantity;
                 }
                 // Every card gets this handler so that any quantity change recomputes the total
                 // against MinCardCount. Load rebuilds allCards, so older Card objects are simply

@@ -15,76 +15,76 @@ public partial class EffortShareViewModel : ObservableObject
 {
     private readonly ILogger _logger;
 
-    private string _mw;
+    private string morningWeight;
     public string MorningWeight
     {
-        get => _mw;
+        get => morningWeight;
         set
         {
-            if (_mw == value) { return; }
-            _mw = value;
+            if (morningWeight == value) { return; }
+            morningWeight = value;
             OnPropertyChanged();
         }
     }
 
-    private string _nw;
+    private string nightWeight;
     public string NightWeight
     {
-        get => _nw;
+        get => nightWeight;
         set
         {
-            if (_nw == value) { return; }
-            _nw = value;
+            if (nightWeight == value) { return; }
+            nightWeight = value;
             OnPropertyChanged();
         }
     }
 
-    private string _sc;
+    private string stepCount;
     public string StepCount
     {
-        get => _sc;
+        get => stepCount;
         set
         {
-            if (_sc == value) { return; }
-            _sc = value;
+            if (stepCount == value) { return; }
+            stepCount = value;
             OnPropertyChanged();
         }
     }
 
 
-    private string _wt;
+    private string waist;
     public string Waist
     {
-        get => _wt;
+        get => waist;
         set
         {
-            if (_wt == value) { return; }
-            _wt = value;
+            if (waist == value) { return; }
+            waist = value;
             OnPropertyChanged();
         }
     }
 
 
-    private string _mbp;
+    private string minBloodPressure;
     public string MinBloodPressure
     {
-        get => _mbp;
+        get => minBloodPressure;
         set
         {
-            if (_mbp == value) { return; }
-            _mbp = value;
+            if (minBloodPressure == value) { return; }
+            minBloodPressure = value;
             OnPropertyChanged();
         }
     }
 
-    private string _Mbp;
+    private string maxBloodPressure;
     public string MaxBloodPressure
     {
-        get => _Mbp;
+        get => maxBloodPressure;
         set
         {
-            if (_Mbp == value) { return; }
-            _Mbp = value;
+            if (maxBloodPressure == value) { return; }
+            maxBloodPressure = value;
             OnPropertyChanged();
         }
     }
@@ -256,7 +256,7 @@ public partial class EffortShareViewModel : ObservableObject
     [RelayCommand]
     private async Task OpenCalendar()
     {
-        var records = new List<DateTime>();
+        var markedDates = new List<DateTime>();
         foreach (var record in MyAppShell.User.Records)
         {
             // Undated records are skipped, since they cannot be marked on the calendar.
@@ -271,10 +271,10 @@ public partial class EffortShareViewModel : ObservableObject
             // record" alert.
             if (fitValid || hasAchievement || hasEvents || hasComment)
             {
-                records.Add((DateTime)record.Date);
+                markedDates.Add((DateTime)record.Date);
             }
         }
-        var popup = new Torrivan.CustomControls.DatePickerDialogPopup(this.DietStart, this.SelectedDate, records);
+        var popup = new Torrivan.CustomControls.DatePickerDialogPopup(this.DietStart, this.SelectedDate, markedDates);
         var result = await this.MyAppShell.ShowPopupAsync(popup);
         // The popup result is cast straight to DateTime, so a null result from dismissing the
         // popup throws here.

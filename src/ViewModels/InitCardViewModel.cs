@@ -126,7 +126,7 @@ public partial class InitCardViewModel : ObservableObject
             {
                 // Subscribing before copying the saved quantity lets that assignment raise
                 // QuantityChanged, which updates the button state for previously chosen cards.
-                card.PropertyChanged += new PropertyChangedEventHandler(QuantityChanged);
+                card.PropertyChanged += QuantityChanged;
 
                 Card? userCard = userCards.Find(i => i.Id == card.Id);
                 if (userCard != null)
@@ -151,7 +151,7 @@ public partial class InitCardViewModel : ObservableObject
             SelectedCategory = CardCategories[0];
             // The setter raises no change notification itself, so the view is told here that the
             // selection changed.
-            OnPropertyChanged("SelectedCategory"); // force refresh
+            OnPropertyChanged(nameof(SelectedCategory)); // force refresh
         }
     }
 
@@ -184,7 +184,7 @@ public partial class InitCardViewModel : ObservableObject
 
     private void QuantityChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName != "Quantity")
+        if (e.PropertyName != nameof(Card.Quantity))
         {
             return;
         }
@@ -225,14 +225,14 @@ public partial class InitCardViewModel : ObservableObject
 
         // The user's own card list is cleared and refilled in place, so anything holding that list
         // sees the new selection.
-        List<Card> tmp = MyAppShell.User.Cards!;
-        tmp.Clear();
+        List<Card> savedCards = MyAppShell.User.Cards!;
+        savedCards.Clear();
         foreach (Card card in allCards)
         {
             // Cards with a zero quantity are left out of the saved selection.
             if (card.Quantity != 0)
             {
-                tmp.Add(new Card()
+                savedCards.Add(new Card()
                 {
                     Id = card.Id,
                     Quantity = card.Quantity,

@@ -72,8 +72,7 @@ namespace Torrivan.ViewModels
                 return;
             }
 
-            var myCardDatas = result.Data.MyCardDatas;
-            RefreshCards(myCardDatas);
+            RefreshCards(result.Data.MyCardDatas);
 
             // Quantities saved for this date are applied only after the cards are rebuilt, because
             // Clear drops any earlier values.
@@ -143,7 +142,7 @@ namespace Torrivan.ViewModels
                 return;
 
             IsLoading = true;
-            string id = MyAppShell.User.Id;
+            string userId = MyAppShell.User.Id;
 
             var request = new CardRecordRequest();
             request.DataNyuryokuBi = InputDate;
@@ -163,10 +162,10 @@ namespace Torrivan.ViewModels
                 {
                     cardJssJoho.CardId.Add(card.Id);
 
-                    var hyakukmusubiCard = new Hyakukcalcard();
-                    hyakukmusubiCard.Hyakukcalcardid = card.Id;
-                    hyakukmusubiCard.Hyakukcalcardedaban = i.ToString();
-                    hyakukCalCardList.Hyakukcalcard.Add(hyakukmusubiCard);
+                    var hyakukCalCard = new Hyakukcalcard();
+                    hyakukCalCard.Hyakukcalcardid = card.Id;
+                    hyakukCalCard.Hyakukcalcardedaban = i.ToString();
+                    hyakukCalCardList.Hyakukcalcard.Add(hyakukCalCard);
                 }
             }
 
@@ -193,15 +192,14 @@ namespace Torrivan.ViewModels
                 progressRate = Math.Round(hyakukCalCardList.Hyakukcalcard.Count / theoryCards * 100).ToString();
             }
 
-            var c000000003 = new C000000003
+            request.CardJssJoho = cardJssJoho;
+            request.C000000003 = new C000000003
             {
                 Jissido = progressRate,
                 Hyakukcalcardlist = hyakukCalCardList
             };
-            request.CardJssJoho = cardJssJoho;
-            request.C000000003 = c000000003;
 
-            var result = await _apiService.UpdateCardRecord(id, request);
+            var result = await _apiService.UpdateCardRecord(userId, request);
             if (result.Error != null)
             {
                 IsLoading = false;

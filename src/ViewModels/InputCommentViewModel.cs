@@ -92,18 +92,16 @@ namespace Torrivan.ViewModels
                 return;
 
             IsLoading = true;
-            string id = MyAppShell.User.Id;
+            string userId = MyAppShell.User.Id;
 
-            var c000000005 = new C000000005
+            var request = new UserRecordRequest();
+            request.DataNyuryokuBi = InputDate;
+            request.C000000005 = new C000000005
             {
                 Comment = Comment
             };
 
-            var request = new UserRecordRequest();
-            request.DataNyuryokuBi = InputDate;
-            request.C000000005 = c000000005;
-
-            var result = await _apiService.UpdateRecord(id, request);
+            var result = await _apiService.UpdateRecord(userId, request);
             if (result.Error != null)
             {
                 IsLoading = false;

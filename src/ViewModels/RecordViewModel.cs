@@ -166,7 +166,7 @@ public partial class RecordViewModel : ObservableObject
     [RelayCommand]
     async Task OpenCalendar()
     {
-        List<DateTime> datesWithEvents = new();
+        List<DateTime> markedDates = new();
         foreach (var record in MyAppShell!.User.Records)
         {
             // A day counts as marked when it has a date and at least one of the four entries. This
@@ -177,11 +177,11 @@ public partial class RecordViewModel : ObservableObject
                 || record.EventIds.Any()
                 || !string.IsNullOrEmpty(record.Comment)))
             {
-                datesWithEvents.Add(record.Date.Value);
+                markedDates.Add(record.Date.Value);
             }
         }
 
-        DatePickerDialogPopup popup = new(DietStart, SelectedDate, datesWithEvents);
+        DatePickerDialogPopup popup = new(DietStart, SelectedDate, markedDates);
         var resultObj = await MyAppShell.ShowPopupAsync(popup);
 
         // The result is cast directly, so a null or non-DateTime popup result throws here.

@@ -344,16 +344,16 @@ public partial class TargetViewModel : ObservableObject
             // Rounds the elapsed days up to the next multiple of ten, for example 23 days gives 30
             // and 30 stays 30. Day 0 would give 0, so the floor below moves it to the first
             // checkpoint at 10.
-            double num = (int)Math.Ceiling(elapsedDaysNum / 10f) * 10;
-            if (num < 10)
-                num = 10;
-            NextDate = num.ToString();
+            double nextCheckpointDay = (int)Math.Ceiling(elapsedDaysNum / 10f) * 10;
+            if (nextCheckpointDay < 10)
+                nextCheckpointDay = 10;
+            NextDate = nextCheckpointDay.ToString();
 
             if (weightStart.HasValue && weightGoal.HasValue && currentWeight.HasValue)
             {
                 // Linear plan from start weight to goal over the diet length: start 80, goal 70,
                 // Diet 100 days, checkpoint 30 gives 80 - 10 / 100 * 30 = 77.
-                double predictWeight = weightStart.Value - (weightStart.Value - weightGoal.Value) / user.Duration.Diet * num;
+                double predictWeight = weightStart.Value - (weightStart.Value - weightGoal.Value) / user.Duration.Diet * nextCheckpointDay;
                 // Weight still to lose to reach the planned weight at the checkpoint, clamped at 0
                 // when already ahead of plan.
                 double remainingPredictWeight = Math.Max(currentWeight.Value - predictWeight, 0);
@@ -443,7 +443,7 @@ public partial class TargetViewModel : ObservableObject
 
         // The result has one entry per day in the window, with placeholders for missing days, so
         // every list below lines up by index with the labels.
-        List<Record> newRecordList = this.SetNewData(dateRangeStart, newRange);
+        List<Record> newRecordList = this.GetRecordsInRange(dateRangeStart, newRange);
 
 
         Collection<string> labelList = [];
@@ -459,8 +459,7 @@ public partial class TargetViewModel : ObservableObject
             {
                 if (newRecordList[i].Date != null)
                 {
-                    var result = newRecordList[i].Date.Value.ToString("MM/dd");
-                    labelList.Add(result);
+                    labelList.Add(newRecordList[i].Date.Value.ToString("MM/dd"));
                 }
             }
             else
@@ -470,8 +469,7 @@ public partial class TargetViewModel : ObservableObject
 
             var steps = newRecordList[i].Fit.StepCount;
             // Days without a step count are charted as 0 steps, while missing weights stay null.
-            int stepVal = steps ?? 0;
-            stepList.Add(stepVal);
+            stepList.Add(steps ?? 0);
 
             float? morningWeight = ParseUtil.TryParseFloat(newRecordList[i].Fit.MorningWeight);
             morningWeightList.Add(morningWeight);
@@ -484,7 +482,7 @@ public partial class TargetViewModel : ObservableObject
         this.SetChartData(labelList, morningWeightList, nightWeightList, stepList, weightGoal);
     }
 
-    private List<Record> SetNewData(DateTime dateRangeStart, int range)
+    private List<Record> GetRecordsInRange(DateTime dateRangeStart, int range)
     {
         User user = MyAppShell.User;
         List<Record> list = new();
@@ -592,20 +590,20 @@ public partial class TargetViewModel : ObservableObject
         ];
 
         // get min and max weight value combining morningWeightList and nightWeightList
-        var dblList = new Collection<double?>();
+        var weightValues = new Collection<double?>();
         foreach (double? item in morningWeightList)
         {
-            dblList.Add(item);
+            weightValues.Add(item);
         }
         foreach (double? item in nightWeightList)
         {
-            dblList.Add(item);
+            weightValues.Add(item);
         }
         // Including the goal keeps the dashed goal line inside the visible Y range even when every
         // weight is above or below it.
-        dblList.Add(weightGoal);
-        double minValue = ParseUtil.GetMinFromCollection(dblList);
-        double maxValue = ParseUtil.GetMaxFromCollection(dblList);
+        weightValues.Add(weightGoal);
+        double minValue = ParseUtil.GetMinFromCollection(weightValues);
+        double maxValue = ParseUtil.GetMaxFromCollection(weightValues);
 
         YAxesWeight =
         [

@@ -26,14 +26,13 @@ public partial class CardPage : ContentPage
 	{
 		base.OnAppearing();
 
-		var vm = BindingContext as CardViewModel; 
-		await vm.Load();
+		await (BindingContext as CardViewModel).Load();
 	}
 
 	void OnCollectionViewSelectionChanged(object sender, SelectionChangedEventArgs e)
 	{
 		// With single selection this is the new category, or null when cleared.
-		var selectedMeal = e.CurrentSelection.FirstOrDefault() as CardCategory;
-		((CollectionView)sender).ScrollTo(selectedMeal, ScrollToPosition.MakeVisible);
+		var newCategory = e.CurrentSelection.FirstOrDefault() as CardCategory;
+		((CollectionView)sender).ScrollTo(newCategory, ScrollToPosition.MakeVisible);
 	}
 }
