@@ -169,12 +169,12 @@ public partial class InitPasswordSettingViewModel : ObservableObject
 
     private bool ValidatePassword()
     {
-        bool valid = true;
-        bool valid2 = true;
+        bool currentPasswordOk = true;
+        bool newPasswordOk = true;
 
         if (string.IsNullOrEmpty(CurrentPassword))
         {
-            valid = false;
+            currentPasswordOk = false;
             CurrentPasswordError = "必須項目です";
         }
         else
@@ -185,21 +185,21 @@ public partial class InitPasswordSettingViewModel : ObservableObject
         // At least two of three classes (digits, letters, ASCII symbols), 6 to 20 characters in
         // total, only those characters allowed. The symbol ranges cover printable ASCII
         // punctuation, so "abc123" passes and "abcdef" fails.
-        Regex passwordReg = new Regex(
+        Regex regex = new Regex(
             @"^((?=.*[0-9])(?=.*[A-Za-z])|(?=.*[0-9])(?=.*[!-/:-@\[-`{-~])|(?=.*[A-Za-z])(?=.*[!-/:-@\[-`{-~]))[0-9A-Za-z!-/:-@\[-`{-~]{6,20}$");
 
         // Empty text is rejected here before the regex runs, which keeps it behind the same error
         // as a mismatch.
-        if (!string.IsNullOrEmpty(NewPassword) && passwordReg.IsMatch(NewPassword))
+        if (!string.IsNullOrEmpty(NewPassword) && regex.IsMatch(NewPassword))
         {
             NewPasswordError = null;
         }
         else
         {
-            valid2 = false;
+            newPasswordOk = false;
             NewPasswordError = "新しいパスワードは、6〜20 文字で 半角英字・数字・記号（#.+_?等）の中から2種類以上使用してください。";
         }
 
-        return valid && valid2;
+        return currentPasswordOk && newPasswordOk;
     }
 }

@@ -141,19 +141,19 @@ namespace Torrivan.ViewModels
 
             // 1日の摂取カロリー
             var cards = user.Cards;
-            var l = new List<CardTourokuJouhouData>();
+            var dataList = new List<CardTourokuJouhouData>();
             // Sends the user's full card list with each save, so what is sent replaces the
             // server's copy.
             foreach (var card in cards)
             {
-                l.Add(new CardTourokuJouhouData
+                dataList.Add(new CardTourokuJouhouData
                 {
                     CdId = card.Id,
                     Kaizenryo = card.Quantity.ToString(),
                     ZogenKbn = card.Division
                 });
             }
-            request.KojinbetuProgramJouhou.CardTourokuJouhou.CardTourokuJouhouDataList = l;
+            request.KojinbetuProgramJouhou.CardTourokuJouhou.CardTourokuJouhouDataList = dataList;
 
             // リワード情報
             request.KojinbetuProgramJouhou.MokuhyouJouhou.Vision = Reward;
@@ -194,12 +194,12 @@ namespace Torrivan.ViewModels
         {
             // Both fields are always checked, without stopping at the first failure, so each field
             // shows its own error.
-            bool result0 = true, result1 = true;
+            bool goalOk = true, rewardOk = true;
 
             // An empty field fails too, with the same message as a field that is too long.
             if (string.IsNullOrEmpty(Goal) || Goal.Length > 100)
             {
-                result0 = false;
+                goalOk = false;
                 GoalError = "100文字以内で入力して下さい";
             }
             else
@@ -209,7 +209,7 @@ namespace Torrivan.ViewModels
 
             if (string.IsNullOrEmpty(Reward) || Reward.Length > 100)
             {
-                result1 = false;
+                rewardOk = false;
                 RewardError = "100文字以内で入力して下さい";
             }
             else
@@ -217,7 +217,7 @@ namespace Torrivan.ViewModels
                 RewardError = null;
             }
 
-            return result0 && result1;
+            return goalOk && rewardOk;
         }
     }
 }

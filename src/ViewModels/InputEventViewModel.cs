@@ -82,15 +82,15 @@ namespace Torrivan.ViewModels
             }
         }
 
-        private string? ExtractIconUrl(string? url)
+        private string? ExtractIconUrl(string? iconFile)
         {
-            if (string.IsNullOrEmpty(url)) {
-                return url;
+            if (string.IsNullOrEmpty(iconFile)) {
+                return iconFile;
             }
             // Only the last path segment of the icon file name is kept and appended to the fixed
             // image base URL; a null or empty value is returned unchanged.
-            string[] list = url.Split("/");
-            return $"https://www.health-app.example/healthimg/seikatu/{list.Last()}";
+            string[] segments = iconFile.Split("/");
+            return $"https://www.health-app.example/healthimg/seikatu/{segments.Last()}";
         }
 
         [RelayCommand]

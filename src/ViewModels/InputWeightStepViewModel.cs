@@ -404,10 +404,10 @@ namespace Torrivan.ViewModels
 
             if (!string.IsNullOrEmpty(StepCount))
             {
-                var dValue = ParseUtil.TryParseFloat(StepCount);
+                var value = ParseUtil.TryParseFloat(StepCount);
                 // Parsed as a float, so a fractional step count such as "12.5" passes the range
                 // check.
-                if (dValue == null || dValue < 0 || dValue > 99999)
+                if (value == null || value < 0 || value > 99999)
                 {
                     StepCountError = "0〜99999 の範囲で入力して下さい";
                     ret = false;
@@ -424,8 +424,8 @@ namespace Torrivan.ViewModels
 
             if (!string.IsNullOrEmpty(Waist))
             {
-                var dValue = ParseUtil.TryParseFloat(Waist);
-                if (dValue == null || dValue < 40 || dValue > 250)
+                var value = ParseUtil.TryParseFloat(Waist);
+                if (value == null || value < 40 || value > 250)
                 {
                     WaistError = "40〜250 の範囲で入力して下さい";
                     ret = false;
@@ -458,8 +458,8 @@ namespace Torrivan.ViewModels
 
             if (!string.IsNullOrEmpty(MorningWeight))
             {
-                var dValue = ParseUtil.TryParseFloat(MorningWeight);
-                if (dValue == null || dValue < 20 || dValue > 250)
+                var value = ParseUtil.TryParseFloat(MorningWeight);
+                if (value == null || value < 20 || value > 250)
                 {
                     MorningWeightError = "20〜250 の範囲で入力して下さい";
                     ret = false;
@@ -476,8 +476,8 @@ namespace Torrivan.ViewModels
 
             if (!string.IsNullOrEmpty(NightWeight))
             {
-                var dValue = ParseUtil.TryParseFloat(NightWeight);
-                if (dValue == null || dValue < 20 || dValue > 250)
+                var value = ParseUtil.TryParseFloat(NightWeight);
+                if (value == null || value < 20 || value > 250)
                 {
                     NightWeightError = "20〜250 の範囲で入力して下さい";
                     ret = false;
@@ -500,8 +500,8 @@ namespace Torrivan.ViewModels
 
             if (!string.IsNullOrEmpty(MaxBloodPressure))
             {
-                var dValue = ParseUtil.TryParseFloat(MaxBloodPressure);
-                if (dValue == null || dValue < 60 || dValue > 300)
+                var value = ParseUtil.TryParseFloat(MaxBloodPressure);
+                if (value == null || value < 60 || value > 300)
                 {
                     MaxBloodPressureError = "60〜300 の範囲で入力して下さい";
                     ret = false;
@@ -518,8 +518,8 @@ namespace Torrivan.ViewModels
 
             if (!string.IsNullOrEmpty(MinBloodPressure))
             {
-                var dValue = ParseUtil.TryParseFloat(MinBloodPressure);
-                if (dValue == null || dValue < 30 || dValue > 150)
+                var value = ParseUtil.TryParseFloat(MinBloodPressure);
+                if (value == null || value < 30 || value > 150)
                 {
                     MinBloodPressureError = "30〜150 の範囲で入力して下さい";
                     ret = false;
