@@ -3,8 +3,8 @@ using Torrivan.ViewModels;
 
 namespace Torrivan.Tests;
 
-// Issue 7, jobs 5-7 (comment, goal screen, effort share) against demo01's seed, and the goal
-// screen's rules.
+// The comment, goal screen and effort share jobs against demo01's seed, and the goal screen's
+// rules.
 public class GoalJobTests
 {
     static TargetViewModel Goal(PhoneHost phone) => phone.OnUi(() => (TargetViewModel)phone.Shell.CurrentPage.BindingContext);

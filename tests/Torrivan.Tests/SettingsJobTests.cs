@@ -3,7 +3,7 @@ using Torrivan.ViewModels;
 
 namespace Torrivan.Tests;
 
-// The settings screens (issue 8) as demo01 uses them, and the rules they rest on.
+// The settings screens as demo01 uses them, and the rules they rest on.
 public class SettingsJobTests
 {
     const string Saved = "完了: 更新しました。";

@@ -4,7 +4,7 @@ using Torrivan.Utils;
 
 namespace Torrivan.Tests;
 
-// The sign-in jobs (issue 6) on the phone stand-in against the server stand-in.
+// The sign-in jobs on the phone stand-in against the server stand-in.
 public class SignInJobTests
 {
     readonly string dir = Directory.CreateTempSubdirectory("torrivan-").FullName;
