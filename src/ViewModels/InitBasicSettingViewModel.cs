@@ -219,9 +219,9 @@ public partial class InitBasicSettingViewModel : ObservableObject
             FemaleChecked = true;
         }
 
-        var date = ParseUtil.TryParseDate(personal.Birthday);
-        if (date != null)
-            BirthDate = date.Value;
+        var birthday = ParseUtil.TryParseDate(personal.Birthday);
+        if (birthday != null)
+            BirthDate = birthday.Value;
         Organization = personal.Organization;
         Tel = personal.Tel;
         Email1 = personal.Email1;
@@ -243,8 +243,7 @@ public partial class InitBasicSettingViewModel : ObservableObject
         // input is corrected.
         needValidate = true;
 
-        var success = ValidateInput();
-        if (!success)
+        if (!ValidateInput())
             return;
 
         // At least one address must be both ticked for receiving and pass ParseUtil.ValidEmail; a

@@ -218,14 +218,14 @@ public partial class InitMeasurementSettingViewModel : ObservableObject
             }
         }
 
-        if (!ValidWeight()) result = false;
-        if (!ValidWaist()) result = false;
-        if (!ValidBloodPressure()) result = false;
+        if (!ValidateWeight()) result = false;
+        if (!ValidateWaist()) result = false;
+        if (!ValidateBloodPressure()) result = false;
 
         return result;
     }
 
-    private bool ValidWeight()
+    private bool ValidateWeight()
     {
         bool result = true;
 
@@ -273,7 +273,7 @@ public partial class InitMeasurementSettingViewModel : ObservableObject
         return result;
     }
 
-    private bool ValidWaist()
+    private bool ValidateWaist()
     {
         bool result = true;
 
@@ -299,7 +299,7 @@ public partial class InitMeasurementSettingViewModel : ObservableObject
         return result;
     }
 
-    private bool ValidBloodPressure()
+    private bool ValidateBloodPressure()
     {
         bool result = true;
 
@@ -348,11 +348,11 @@ public partial class InitMeasurementSettingViewModel : ObservableObject
     /// </summary>
     partial void OnWeightStartChanged(string value)
     {
-        float? floatValue = ParseUtil.TryParseFloat(value);
-        if (floatValue != null)
+        float? startWeight = ParseUtil.TryParseFloat(value);
+        if (startWeight != null)
         {
-            var factor = floatValue >= 90 ? 0.93 : 0.95;
-            var targetWeight = (floatValue * factor) as double?;
+            var factor = startWeight >= 90 ? 0.93 : 0.95;
+            var targetWeight = startWeight * factor;
 
             WeightGoal = ParseUtil.FormatNumericString(targetWeight.ToString() ?? "", 1);
         }
